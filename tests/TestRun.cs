@@ -38,7 +38,8 @@ public sealed class TestRun : IDisposable
 		listener.Start();
 		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 		listener.Stop();
-		server = Process.Start(new ProcessStartInfo("python3", $"-m http.server {port} --bind 127.0.0.1 --directory \"{ServerFolder}\"") { RedirectStandardError = true, RedirectStandardOutput = true })!;
+		server = Process.Start(new ProcessStartInfo("python3", $"-m http.server {port} --bind 127.0.0.1 --directory \"{ServerFolder}\"") { RedirectStandardError = true })!;
+		server.BeginErrorReadLine();
 		for (int tries = 0; ; tries++)
 		{
 			try { using TcpClient client = new("127.0.0.1", port); break; }
