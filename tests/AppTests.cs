@@ -23,7 +23,7 @@ public class AppTests
 		// The empty answer is not taken: only the folder with no game version in it brings the red line.
 		Assert.Single(output.Split("The specified path is not valid.").Skip(1));
 		Assert.Contains("\"WoWDirectory\": \"" + run.GameFolder + "\"", File.ReadAllText("settings.json"));
-		Assert.Contains("Install Trailblazer Leveling Guide", output);
+		Assert.Contains("Install Trailblazer Leveling Guide for _retail_", output);
 	}
 
 	[Fact]
@@ -34,8 +34,8 @@ public class AppTests
 
 		string output = await run.Start([]);
 
-		Assert.Contains("Update Trailblazer Leveling Guide (2.0.0 -> 2.1.0)", output);
-		Assert.Contains("Install Trailblazer Dungeon Guide", output);
+		Assert.Contains("Update Trailblazer Leveling Guide for _retail_ (2.0.0 -> 2.1.0)", output);
+		Assert.Contains("Install Trailblazer Dungeon Guide for _retail_", output);
 		Assert.Contains("Download link for 'Lantern Profession Guide' is invalid.", output);
 		Assert.Contains("or install manually.", output);
 		Assert.DoesNotContain("Trailblazer Classic Guide", output);
@@ -46,6 +46,10 @@ public class AppTests
 	public async Task InstallOneAddon_ExtractsItWritesItsVersion_AndTheMenuNoLongerOffersIt()
 	{
 		using TestRun run = new();
+		// The same name in a second game version is offered, and installed, on its own.
+		string addons = Path.Combine(run.ServerFolder, "addons.json");
+		File.WriteAllText(addons, File.ReadAllText(addons).Replace("Trailblazer Classic Guide", "Trailblazer Leveling Guide"));
+		Directory.CreateDirectory(Path.Combine(run.GameFolder, "_classic_"));
 
 		string output = await run.Start([Enter]);
 
@@ -54,7 +58,9 @@ public class AppTests
 		Assert.Equal("2.1.0", File.ReadAllText(Path.Combine(folder, VersionFile)));
 		string[] menus = output.Split("Trailblazer Leveling Guide was successfully installed, enjoy!");
 		Assert.Equal(2, menus.Length);
-		Assert.DoesNotContain("Install Trailblazer Leveling Guide", menus[1]);
+		Assert.False(Directory.Exists(run.AddonFolder("_classic_", "TrailblazerClassic")));
+		Assert.DoesNotContain("Install Trailblazer Leveling Guide for _retail_", menus[1]);
+		Assert.Contains("Install Trailblazer Leveling Guide for _classic_", menus[1]);
 		Assert.Contains("All installed guide addons are up-to-date!", menus[1]);
 	}
 
@@ -83,7 +89,7 @@ public class AppTests
 
 		string output = await run.Start([Down, Down, Down, Down, Enter]);
 
-		Assert.Contains("Update Trailblazer Classic Guide (Update available!)", output);
+		Assert.Contains("Update Trailblazer Classic Guide for _classic_ (Update available!)", output);
 		Assert.Contains("or update manually.", output);
 		Assert.Equal("2.1.0", File.ReadAllText(Path.Combine(retail, VersionFile)));
 		Assert.Equal("1.0.3", File.ReadAllText(Path.Combine(classic, VersionFile)));

@@ -14,6 +14,8 @@ public sealed class InstallAddonMenu : Menu
     /// </summary>
     private bool isAddonsUpToDate = true;
 
+    private bool hasUpdateCheckFailed = false;
+
     private async Task SetupOptions()
     {
         options.Clear();
@@ -35,7 +37,7 @@ public sealed class InstallAddonMenu : Menu
                     }
                     else
                     {
-                        options.Add("Install " + addon.DisplayName);
+                        options.Add("Install " + addon.DisplayName + " for " + gameVersion.FolderName);
                     }
                 }
                 else
@@ -62,11 +64,11 @@ public sealed class InstallAddonMenu : Menu
                                     // shown, just a general notice.
                                     if (addon.LocalVersion.IsEmpty || addon.LatestVersion.IsEmpty)
                                     {
-                                        options.Add("Update " + addon.DisplayName + " ([green]Update available![/])");
+                                        options.Add("Update " + addon.DisplayName + " for " + gameVersion.FolderName + " ([green]Update available![/])");
                                     }
                                     else
                                     {
-                                        options.Add($"Update {addon.DisplayName} ([red]{addon.LocalVersion}[/] -> [green]{addon.LatestVersion}[/])");
+                                        options.Add($"Update {addon.DisplayName} for {gameVersion.FolderName} ([red]{addon.LocalVersion}[/] -> [green]{addon.LatestVersion}[/])");
                                     }
 
                                     isAddonsUpToDate = false;
@@ -78,12 +80,15 @@ public sealed class InstallAddonMenu : Menu
                                 App.Current.Logger.Error("Failed to check for updates.");
                                 App.Current.Logger.Error(e);
                                 System.Console.ReadKey();
-                                // This return leaves only the status callback; the loops carry on
-                                // for the remaining add-ons.
+                                hasUpdateCheckFailed = true;
+                                // This return leaves only the status callback; the flag stops the
+                                // loops and Run.
                                 App.Current.ChangeMenu(null!);
                                 return;
                             }
                         });
+
+                    if (hasUpdateCheckFailed) { return; }
                 }
             }
         }
@@ -96,6 +101,7 @@ public sealed class InstallAddonMenu : Menu
     public override async Task Run()
     {
         await SetupOptions();
+        if (hasUpdateCheckFailed) { return; }
 
         // In auto update mode nothing is asked: the app exits if all add-ons are current, or else
         // queues every outdated installed add-on.
@@ -171,11 +177,10 @@ public sealed class InstallAddonMenu : Menu
         {
             foreach (AddonInfo addon in gameVersion.Addons)
             {
-                string installOrUpdateString = addon.IsInstalled(gameVersion) ? "Update" : "Install";
+                string installOrUpdateString = (addon.IsInstalled(gameVersion) ? "Update" : "Install") + " " + addon.DisplayName + " for " + gameVersion.FolderName;
 
-                // Matches by substring, so a name that is a prefix of another add-on's name can
-                // match both, and the last one matched sets the menu.
-                if (selectedOption.Contains(installOrUpdateString + " " + addon.DisplayName))
+                // An install option is this text alone; an update option adds the versions after it.
+                if (selectedOption == installOrUpdateString || selectedOption.StartsWith(installOrUpdateString + " ("))
                 {
                     App.Current.ChangeMenu(new AddonInstallerMenu(new AddonInstallInfo(gameVersion, addon)));
                 }
