@@ -25,6 +25,8 @@ public sealed class AddonInstallerMenu : Menu
 
 	public override async Task Run()
 	{
+		bool hasFailed = false;
+
 		foreach (AddonInstallInfo addonToInstall in addonsToInstall)
 		{
 			AnsiConsole.Clear();
@@ -91,15 +93,17 @@ public sealed class AddonInstallerMenu : Menu
 						App.Current.Logger.Error(addonToInstall.Addon.DisplayName + " failed to " + (isUpdate ? "update" : "install") + ".");
 						App.Current.Logger.Error(e);
 						System.Console.ReadKey();
-						// On failure the menu is cleared and this returns, but the outer foreach
-						// still goes on to the next add-on, and the last line still sets a new
-						// menu.
+						hasFailed = true;
+						// On failure the menu is cleared and this returns; the flag then stops the
+						// outer foreach before the next add-on and the new menu.
 						App.Current.ChangeMenu(null!);
 						return;
 					}
 
 					AnsiConsole.MarkupLine("[green]" + addonToInstall.Addon.DisplayName + " was successfully " + (isUpdate ? "updated" : "installed") + ", enjoy![/]");
 				});
+
+			if (hasFailed) { return; }
 		}
 
 		AnsiConsole.MarkupLine("Returning to menu...");
