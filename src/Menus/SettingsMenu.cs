@@ -16,16 +16,14 @@ public sealed class SettingsMenu : Menu
 		bool isWoWDirectoryValid = Settings.LoadedSettings.IsWoWDirectoryValid(App.Current.GameVersions);
 		if (!isWoWDirectoryValid)
 		{
-			// Although named firstAsk, this is true after a wrong entry, and it makes the next
-			// pass show the error line.
-			bool firstAsk = false;
+			bool isLastPathInvalid = false;
 
 			do
 			{
 				AnsiConsole.Clear();
 				RenderHeader();
 
-				if (firstAsk)
+				if (isLastPathInvalid)
 				{
 					AnsiConsole.MarkupLine("[red]The specified path is not valid. The WoW root directory must at least have one WoW version installed.[/]");
 				}
@@ -34,7 +32,7 @@ public sealed class SettingsMenu : Menu
 
 				Settings.LoadedSettings.WoWDirectory = wowRootDirectory;
 
-				firstAsk = !Settings.LoadedSettings.IsWoWDirectoryValid(App.Current.GameVersions);
+				isLastPathInvalid = !Settings.LoadedSettings.IsWoWDirectoryValid(App.Current.GameVersions);
 			} while (!Settings.LoadedSettings.IsWoWDirectoryValid(App.Current.GameVersions));
 
 			// Saves only after a valid path has been entered, so an invalid path is never stored.
